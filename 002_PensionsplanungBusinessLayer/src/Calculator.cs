@@ -104,7 +104,7 @@ namespace Pensionsplanung.BusinessLayer {
     }
 
 
-    public static object GetSteuersatz(int aktuellesJahr, Szenario szenario) {
+    public static double GetSteuersatz(int aktuellesJahr, Szenario szenario) {
       if (aktuellesJahr <= Math.Min(szenario.Pensionsjahr1, szenario.Pensionsjahr2)) {
         return szenario.Steuersatz1 / 100.0;
       }

@@ -6,7 +6,6 @@ namespace Pensionsplanung.BusinessLayer
     using System.Drawing;
     using System.Globalization;
     using System.Windows.Forms;
-    using Pensionsplanung.Properties;
 
 
     public class Export2Excel
@@ -31,7 +30,7 @@ namespace Pensionsplanung.BusinessLayer
             // configured names. A template without a matching sheet is simply left untouched.
             IWorkbook wb = MainModel.GetWorkbook();
             wb.OpenFile(new System.IO.FileInfo(filename), false);
-            string[] sheetNames = wb.GetAllWorksheetNames();        
+            IEnumerable<string> sheetNames = wb.GetAllWorksheetNames();        
 
             // A sheet name may match more than one branch. Each matching transfer runs on the same
             // sheet.

@@ -10,7 +10,7 @@ namespace Pensionsplanung.BusinessLayer
         private static RegistryKey GetMyDirectory()
         {
             RegistryKey currentpath = Registry.LocalMachine;
-            if (currentpath.GetSubKeyNames().Contains("SOFTWARE"))
+            if (currentpath.GetSubKeyNames().Contains("SOFTWARE", StringComparer.OrdinalIgnoreCase))
             {
                 currentpath = currentpath.OpenSubKey("SOFTWARE",false);
             }
@@ -19,7 +19,7 @@ namespace Pensionsplanung.BusinessLayer
                 throw new Exception("Missing Registry; Please Install Software");
             }
 
-            if (currentpath.GetSubKeyNames().Contains("RensaRo"))
+            if (currentpath.GetSubKeyNames().Contains("RensaRo", StringComparer.OrdinalIgnoreCase))
             {
                 currentpath = currentpath.OpenSubKey("RensaRo",true);
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.OleDb;
 using System.Windows;
 using System.Data.SqlClient;
 using System.Data.SqlLocalDb;
