@@ -1,0 +1,8 @@
+// PLACEHOLDER (to be replaced by its owner)
+namespace Pensionsplanung.DataLayer
+{
+    public class CreateTables
+    {
+        public static void CreateInstanceAndTables() { }
+    }
+}
