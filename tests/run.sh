@@ -17,6 +17,6 @@ export PATH="$PATH:/usr/sbin"
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 status=0
 xvfb-run -a mono "$runner" tests/Pensionsplanung.Tests/bin/Debug/net48/Pensionsplanung.Tests.dll \
-  -noshadow -xml "${TEST_RESULTS:-$run/results.xml}" "$@" || status=$?
+  -noshadow -parallel none -xml "${TEST_RESULTS:-$run/results.xml}" "$@" || status=$?
 pkill -f "$run/data" 2>/dev/null || true
 exit $status
