@@ -17,14 +17,13 @@ namespace Pensionsplanung.Tests
     /// Das Hauptfenster auf einem Modell aus der Datenbank (hinter der Seriennummernprüfung): jeder
     /// Befehl, sein Ergebnis im Modell, im Baum und nach neuem Laden.
     /// </summary>
-    // nacheinander mit den anderen Tests, die die Datenbank und Config brauchen
-    [Collection("Registry")]
+    [Collection("Hauptfenster")]
     public class FrmMainTests : IDisposable
     {
         private static readonly Guid Wohneigentum = new Guid("56E347B5-EA05-430E-A27D-86F488D88ADC");
         private static readonly Guid PkBezug = new Guid("A633D57D-07C3-464E-AAE0-D2CF2CCA2076");
 
-        private readonly MainModel _model = Laden();
+        private readonly MainModel _model = TestDb.NeuesModell();
         private readonly FrmMain _frm;
 
         public FrmMainTests()
@@ -62,13 +61,6 @@ namespace Pensionsplanung.Tests
             return geschlossen.Count;
         }
 
-        private static MainModel Laden()
-        {
-            MainModel model = new MainModel();
-            model.LoadData();
-            return model;
-        }
-
         private TreeNode Knoten => ((TreeView)_frm.Controls.Find("baum", true).Single()).SelectedNode;
 
         private object Gewaehlt => Knoten?.Tag;
@@ -97,7 +89,7 @@ namespace Pensionsplanung.Tests
 
         private static Kunde Frisch(Kunde kunde)
         {
-            return Laden().Berater.SelectMany(b => b.Kunden).SingleOrDefault(k => k.KundeId == kunde.KundeId);
+            return TestDb.NeuesModell().Berater.SelectMany(b => b.Kunden).SingleOrDefault(k => k.KundeId == kunde.KundeId);
         }
 
         private static object Werte(SpezielleBuchung b)
@@ -113,12 +105,12 @@ namespace Pensionsplanung.Tests
             Berater berater = NeuerBerater();
             Assert.Contains(berater, _model.Berater);
             Assert.Equal(berater.Name, Knoten.Text.Trim());
-            Assert.Equal(berater.Name, Laden().Berater.Single(b => b.BeraterId == berater.BeraterId).Name);
+            Assert.Equal(berater.Name, TestDb.NeuesModell().Berater.Single(b => b.BeraterId == berater.BeraterId).Name);
 
             _frm.Loeschen();
             Assert.DoesNotContain(berater, _model.Berater);
             Assert.Null(Gewaehlt);
-            Assert.DoesNotContain(Laden().Berater, b => b.BeraterId == berater.BeraterId);
+            Assert.DoesNotContain(TestDb.NeuesModell().Berater, b => b.BeraterId == berater.BeraterId);
         }
 
         [Fact]
@@ -210,7 +202,7 @@ namespace Pensionsplanung.Tests
             NeueBuchung(PkBezug);
             _frm.Speichern();
 
-            MainModel model = Laden();
+            MainModel model = TestDb.NeuesModell();
             using (FrmMain frm = new FrmMain(model))
             {
                 frm.Show();
@@ -322,5 +314,11 @@ namespace Pensionsplanung.Tests
                 Thread.CurrentThread.CurrentUICulture = ui;
             }
         }
+    }
+
+    // Allein, nach den parallelen Sammlungen: die Tests zählen Exporte und wechseln die Sprache (Config)
+    [CollectionDefinition("Hauptfenster", DisableParallelization = true)]
+    public class HauptfensterSammlung
+    {
     }
 }
