@@ -55,8 +55,8 @@ namespace Pensionsplanung.WinForms
             Knopf("Sprache", null, () =>
             {
                 FrmSelectCulture frm = new FrmSelectCulture();
-                frm.ShowDialog(this);
-                SpracheWechseln(frm.SelectedCulture);
+                if (frm.ShowDialog(this) == DialogResult.OK)
+                    SpracheWechseln(frm.SelectedCulture);
             });
 
             _baum.AfterSelect += (s, e) => Zeige();
