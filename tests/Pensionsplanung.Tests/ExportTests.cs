@@ -135,25 +135,20 @@ namespace Pensionsplanung.Tests
         {
             CultureInfo kultur = Thread.CurrentThread.CurrentCulture;
             string aktuell = Directory.GetCurrentDirectory();
-            TextWriter konsole = Console.Out;
-            var ausgabe = new StringWriter();
             try
             {
                 Registry.ClassesRoot.CreateSubKey(schluessel).Close();
                 Assert.Equal(schluessel == "Excel.Application", CheckExcelOrCalcExists.ExcelAvailable);
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("de-CH");
                 Directory.SetCurrentDirectory(Ordner);
-                Console.SetOut(ausgabe);
-                model.ExportSzenario2Excel(s);
+                return Arbeitsmappe.Gezeigt(() => model.ExportSzenario2Excel(s));
             }
             finally
             {
-                Console.SetOut(konsole);
                 Directory.SetCurrentDirectory(aktuell);
                 Thread.CurrentThread.CurrentCulture = kultur;
                 Registry.ClassesRoot.DeleteSubKeyTree(schluessel, false);
             }
-            return ausgabe.ToString().Split('\n').Select(l => l.Trim()).Last(l => l.EndsWith(".xlsx"));
         }
 
         private static Szenario NeuesSzenario(MainModel model)

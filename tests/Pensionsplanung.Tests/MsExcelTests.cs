@@ -19,15 +19,7 @@ namespace Pensionsplanung.Tests
 
         public MsExcelTests()
         {
-            Directory.CreateDirectory(dir);
-            datei = new FileInfo(Path.Combine(dir, "MsExcelTest.xlsx"));
-            using (var x = new XLWorkbook())
-            {
-                x.AddWorksheet("Eins").Cell(1, 1).Value = 2;
-                x.AddWorksheet("Versteckt").Visibility = XLWorksheetVisibility.Hidden;
-                x.AddWorksheet("Zwei");
-                x.SaveAs(datei.FullName);
-            }
+            datei = Arbeitsmappe.Erstelle(dir, "MsExcelTest.xlsx");
         }
 
         public void Dispose() => Directory.Delete(dir, true);
@@ -68,12 +60,8 @@ namespace Pensionsplanung.Tests
             var s = wb.GetWorksheet("Zwei");
             s.WriteValueToCell(1, 1, "=Eins!A1*3");
             s.WriteBackColor(1, 2, Color.Red);
-            var aus = Console.Out;
-            var neu = new StringWriter();
-            Console.SetOut(neu);
-            try { wb.ShowAndMaximiseWorkbook(); }
-            finally { Console.SetOut(aus); }
-            var pfad = neu.ToString().Split('\n').Select(l => l.Trim()).Single(l => l.Contains("MsExcelTest-"));
+            var pfad = Arbeitsmappe.Gezeigt(wb.ShowAndMaximiseWorkbook);
+            Assert.Contains("MsExcelTest-", pfad);
             using (var x = new XLWorkbook(pfad))
             {
                 Assert.Equal(6.0, x.Worksheet("Zwei").Cell(1, 1).Value);

@@ -20,15 +20,7 @@ namespace Pensionsplanung.Tests
 
         public OOCalcTests()
         {
-            Directory.CreateDirectory(dir);
-            datei = new FileInfo(Path.Combine(dir, "OOCalcTest.xlsx"));
-            using (var x = new XLWorkbook())
-            {
-                x.AddWorksheet("Eins").Cell(1, 1).Value = 2;
-                x.AddWorksheet("Versteckt").Visibility = XLWorksheetVisibility.Hidden;
-                x.AddWorksheet("Zwei");
-                x.SaveAs(datei.FullName);
-            }
+            datei = Arbeitsmappe.Erstelle(dir, "OOCalcTest.xlsx");
         }
 
         public void Dispose() => Directory.Delete(dir, true);
@@ -76,12 +68,7 @@ namespace Pensionsplanung.Tests
             var s = wb.GetWorksheet("Zwei");
             s.WriteValueToCell(1, 1, "=Eins!A1*3");
             s.WriteBackColor(1, 2, Color.Red);
-            var aus = Console.Out;
-            var neu = new StringWriter();
-            Console.SetOut(neu);
-            try { wb.ShowAndMaximiseWorkbook(); }
-            finally { Console.SetOut(aus); }
-            var pfad = neu.ToString().Split('\n').Select(l => l.Trim()).Last(l => l.EndsWith(".xlsx"));
+            var pfad = Arbeitsmappe.Gezeigt(wb.ShowAndMaximiseWorkbook);
             Assert.StartsWith(Path.GetTempPath(), pfad);
             using (var x = new XLWorkbook(pfad))
             {
