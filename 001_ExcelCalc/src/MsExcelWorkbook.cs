@@ -50,6 +50,10 @@ namespace ExcelCalc
         {
             // Checked before starting Excel so a missing file never leaves a stray Excel process.
             if (!file.Exists) { throw new FileNotFoundException("Excel doesn't exists", file.FullName); }
+            // The workbook of an earlier call is dropped, and its Excel quit unless it was handed to
+            // the user, so a failed open leaves no workbook and no hidden Excel stays behind.
+            oWB = null;
+            if (oXL != null && !oXL.Visible) { oXL.Quit(); }
             try
             {
                 Cursor.Current = Cursors.WaitCursor;

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using uno;
 using unoidl.com.sun.star.beans;
 using unoidl.com.sun.star.sheet;
@@ -78,9 +79,9 @@ namespace ExcelCalc
         public void WriteShortDateToCell(int row, int column, DateTime value)
         {
             var cell = ((XCellRange)xSheet).getCellByPosition(column - 1, row - 1);
-            // The date is written as month/day/year text, so how the office reads it depends on
-            // its locale.
-            cell.setFormula(value.ToString("MM/dd/yyyy"));
+            // The date is written as month/day/year text with slashes whatever the current
+            // culture, so how the office reads it depends on its locale.
+            cell.setFormula(value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
         }
     }
 }

@@ -19,12 +19,16 @@ namespace Microsoft.Office.Interop.Excel
         public bool UserControl { get; set; }
         public XlWindowState WindowState { get; set; }
 
+        private bool visible;
+
         // Showing writes every open workbook to a new .xlsx in the temp folder and prints its path;
         // the opened file is never written.
         public bool Visible
         {
+            get { return visible; }
             set
             {
+                visible = value;
                 if (!value) return;
                 foreach (var wb in Workbooks.Opened)
                 {
@@ -33,6 +37,12 @@ namespace Microsoft.Office.Interop.Excel
                     Console.WriteLine(path);
                 }
             }
+        }
+
+        // Ends this Excel: its workbooks are closed unsaved.
+        public void Quit()
+        {
+            Workbooks.Opened.Clear();
         }
     }
 

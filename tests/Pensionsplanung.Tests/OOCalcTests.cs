@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
@@ -43,7 +44,11 @@ namespace Pensionsplanung.Tests
             s.WriteValueToCell(4, 1, "=A1+A2");
             s.WriteValueToCell(5, 1, true);
             s.WriteValueToCell(6, 1, false);
+            // With slashes under a culture whose date separator is another, too.
+            CultureInfo kultur = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-CH");
             s.WriteShortDateToCell(7, 1, new DateTime(2024, 3, 14));
+            CultureInfo.CurrentCulture = kultur;
             s.WriteValueToCell(8, 1, "42");
             Assert.Equal(1.5, s.ReadValueFromCell(2, 1));
             Assert.Equal("1.5", s.ReadStringFromCell(2, 1));
