@@ -123,7 +123,7 @@ namespace Pensionsplanung.BusinessLayer {
         {
           if (sb.BetragIstProJahr)
           {
-            betrag = sb.Betrag;
+            betrag += sb.Betrag;
           }
           else
           {

@@ -46,6 +46,9 @@ namespace Pensionsplanung.BusinessLayer {
       }
 
       private string CopyToFolder(string p) {
+          if (p.Equals("")) {
+              return "";
+          }
           FileInfo currentDB = new FileInfo(@"localdb.mdb");
           Config.Default.CurrentDbPath = p;
           Config.Default.Save();
@@ -54,12 +57,13 @@ namespace Pensionsplanung.BusinessLayer {
       }
 
       public string SelectPathWithDialog(bool AllowsCreateNewFolder) {
-          FolderBrowserDialog dbFolderDialog = new FolderBrowserDialog();
-          dbFolderDialog.SelectedPath = Environment.SpecialFolder.Personal.ToString();
-          dbFolderDialog.Description = "Bitte Verzeichnis wählen";
-          dbFolderDialog.ShowNewFolderButton = AllowsCreateNewFolder;
-          if (dbFolderDialog.ShowDialog() == DialogResult.OK) {
-              return dbFolderDialog.SelectedPath;
+          using (FolderBrowserDialog dbFolderDialog = new FolderBrowserDialog()) {
+              dbFolderDialog.SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+              dbFolderDialog.Description = "Bitte Verzeichnis wählen";
+              dbFolderDialog.ShowNewFolderButton = AllowsCreateNewFolder;
+              if (dbFolderDialog.ShowDialog() == DialogResult.OK) {
+                  return dbFolderDialog.SelectedPath;
+              }
           }
           return "";
       }

@@ -25,14 +25,14 @@ namespace Pensionsplanung.BusinessLayer
             DES.IV = System.Text.Encoding.ASCII.GetBytes(sKey);
 
             //Create a file stream to read the encrypted file back.
-            FileStream fsread = new FileStream(sInputFilename, FileMode.Open, FileAccess.Read);
+            using FileStream fsread = new FileStream(sInputFilename, FileMode.Open, FileAccess.Read);
             //Create a DES decryptor from the DES instance.
             ICryptoTransform desencrypt = DES.CreateDecryptor();
             //Create crypto stream set to read and do a
             //DES decryption transform on incoming bytes.
-            CryptoStream cryptostreamDecr = new CryptoStream(fsread, desencrypt, CryptoStreamMode.Read);
+            using CryptoStream cryptostreamDecr = new CryptoStream(fsread, desencrypt, CryptoStreamMode.Read);
             //Write the decrypted contents to the output file.
-            FileStream fsDecrypted = new FileStream(sOutputFilename, FileMode.Create);
+            using FileStream fsDecrypted = new FileStream(sOutputFilename, FileMode.Create);
             byte[] bytes = ReadAllBytes(cryptostreamDecr);
             fsDecrypted.Write(bytes, 0, bytes.Length);
             fsDecrypted.Flush();

@@ -653,9 +653,9 @@ namespace Pensionsplanung.BusinessLayer
             {
                 if (!string.IsNullOrEmpty(ReadStringFromCell(colJahr, spalte, wks)))
                 {
-                    // Mortgage interest for each year is the debt read from the sheet times the
-                    // rate. Example: -300000 at 1.5 gives -4500.
-                    WriteValueToCell(rowSchuldzinsenHypothek, spalte, wks, (double)ReadValueFromCell(rowHypothekarschulden, spalte, wks) * szenario.HypothekZinssatz / 100);
+                    // Mortgage interest for each year is a formula on that year's debt cell times the
+                    // rate, so it follows the repayments booked below. Example: -300000 at 1.5 gives -4500.
+                    WriteFormulaToCell(rowSchuldzinsenHypothek, spalte, wks, "=" + GetBuchstabe(spalte) + rowHypothekarschulden + " * " + (szenario.HypothekZinssatz / 100).ToString(CultureInfo.GetCultureInfo("en-US")));
                 }
             }
 
@@ -907,13 +907,13 @@ namespace Pensionsplanung.BusinessLayer
 
         private static string GetBuchstabe(int p)
         {
-            // Turns a 1-based column number into letters. Example: 28 gives "A" from 28 / 26 = 1,
-            // followed by "B" from 28 % 26 = 2, so "AB".
-            char a = (char)((p % 26) + 64);
+            // Turns a 1-based column number into letters. Example: 28 gives "A" from (28 - 1) / 26 = 1,
+            // followed by "B" from (28 - 1) % 26 = 1, so "AB"; 26 gives "Z" and 52 "AZ".
+            char a = (char)(((p - 1) % 26) + 65);
             string res = a.ToString();
             if (p > 26)
             {
-                res = GetBuchstabe((int) Math.Floor((double)p / 26)) + res;
+                res = GetBuchstabe((p - 1) / 26) + res;
             }
             
             return res;

@@ -40,7 +40,7 @@ namespace Pensionsplanung.BusinessLayer
 
             while (Config.Default.CurrentCulture.Equals(""))
             {
-                if (CultureInfo.CurrentCulture.Name.Equals("de-CH") || CultureInfo.CurrentCulture.Name.Equals("de-FR"))
+                if (CultureInfo.CurrentCulture.Name.Equals("de-CH") || CultureInfo.CurrentCulture.Name.Equals("fr-CH"))
                 {
                     Config.Default.CurrentCulture = CultureInfo.CurrentCulture.Name;
                 }
@@ -131,8 +131,10 @@ namespace Pensionsplanung.BusinessLayer
                     if(MessageBox.Show(ResSentences.MainModel_NewVersion, ResSentences.MainModel_NewVersionTitle, MessageBoxButtons.YesNo)== DialogResult.Yes)
                     {
                         string downloadpath = KnownFolders.GetPath(KnownFolder.Downloads);
-                        WebClient webClient = new WebClient();
-                        webClient.DownloadFile(@"http://updates.example/files/BelmeroUpdate.exe", downloadpath + @"\SamaredaUpdate.exe");
+                        using (WebClient webClient = new WebClient())
+                        {
+                            webClient.DownloadFile(@"http://updates.example/files/BelmeroUpdate.exe", downloadpath + @"\SamaredaUpdate.exe");
+                        }
 
                         var executablepath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
                         Process.Start(downloadpath + @"\SamaredaUpdate.exe", string.Format(@"/S /D={0}", executablepath));
@@ -236,6 +238,7 @@ namespace Pensionsplanung.BusinessLayer
             if (berater.Kunden.Count > 0)
             {
                 MessageBox.Show("Delete all Customers first");
+                return;
             }
             _conn.DeleteBerater(berater);
             _beraterlist.Remove(berater);
@@ -445,6 +448,7 @@ namespace Pensionsplanung.BusinessLayer
             if (kunde.Szenarien.Count > 0)
             {
                 MessageBox.Show("Delete all Szenarien first");
+                return;
             }
             _conn.DeleteKunde(kunde);
             Berater _berater = null;

@@ -55,6 +55,8 @@ namespace Pensionsplanung.BusinessLayer
                 BisJahr = BisJahr,
                 Betrag = Betrag,
                 SteuersatzKapitalbezug = SteuersatzKapitalbezug,
+                WertvermehrungEigentum = WertvermehrungEigentum,
+                AufloesungRestbetrag = AufloesungRestbetrag,
                 BetragIstProJahr = BetragIstProJahr,
                 IsSaved = IsSaved,
                 IsDeleted = IsDeleted

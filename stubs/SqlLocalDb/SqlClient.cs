@@ -55,12 +55,22 @@ namespace System.Data.SqlClient
 
         public SqlDataReader ExecuteReader()
         {
+            PruefeParameter();
             return new SqlDataReader(_command.ExecuteReader());
         }
 
         public int ExecuteNonQuery()
         {
+            PruefeParameter();
             return _command.ExecuteNonQuery();
+        }
+
+        // As in SqlClient, a parameter whose value is null (not DBNull) counts as not supplied.
+        private void PruefeParameter()
+        {
+            foreach (MySqlParameter parameter in _command.Parameters)
+                if (parameter.Value == null)
+                    throw new InvalidOperationException("The parameterized query expects the parameter '" + parameter.ParameterName + "', which was not supplied.");
         }
 
         public void Dispose()

@@ -191,7 +191,7 @@ namespace Pensionsplanung.Tests
         }
 
         [Fact]
-        public void BeraterMitKundenWirdSamtAllemGeloescht()
+        public void BeraterUndKundeBleibenBisIhreKinderGeloeschtSind()
         {
             MainModel model = TestDb.NeuesModell();
             Kunde kunde = TestDb.NeuerKunde(model);
@@ -201,12 +201,18 @@ namespace Pensionsplanung.Tests
             model.UpdateSzenario(szenario);
             model.AddVermoegenssteuersaetz(new Vermoegenssteuer(Guid.NewGuid(), "", 0, 0.1, kunde.KundeId));
 
-            // Die Meldung "Delete all Customers first" kommt, gelöscht wird trotzdem
+            // Die Meldungen "Delete all Customers first" und "Delete all Szenarien first" kommen, gelöscht wird nichts
             Assert.True(MitMeldung(() => model.DeleteBerater(berater)));
+            Assert.True(MitMeldung(() => model.DeleteKunde(kunde)));
+            Assert.Equal(new[] { kunde }, berater.Kunden);
+            Assert.Single(LadeKunde(kunde.KundeId).Szenarien);
 
-            // Der nächste Start lädt ohne Zeilen des gelöschten Beraters
+            // Ohne Szenarien und Kunden wird gelöscht; der nächste Start lädt ohne Zeilen des Beraters
+            model.DeleteSzenario(szenario);
+            model.DeleteKunde(kunde);
+            model.DeleteBerater(berater);
             Assert.DoesNotContain(TestDb.NeuesModell().Berater, b => b.BeraterId == berater.BeraterId);
-            Assert.DoesNotContain(new DbConnection().LoadVermoegenssteuerListe(), v => v.KonId == kunde.KundeId);
+            Assert.DoesNotContain(new DbConnection("localdb.mdb").LoadVermoegenssteuerListe(), v => v.KonId == kunde.KundeId);
         }
 
         [Theory]

@@ -68,9 +68,9 @@ namespace Pensionsplanung.Tests
                 Ist(10, 2034, Math.Pow(1.01, 2034 - basis) * 16000 * 6 / 12);
                 Ist(10, 2040, Math.Pow(1.01, 2040 - basis) * 16000);
 
-                // Laufende Kosten, Hypothek (Zins auf der Schuld vor den Buchungen) und spezielle Buchungen (grün)
+                // Laufende Kosten, Hypothek (Zins auf der Schuld des Jahres, ab der Rückzahlung 2029 kleiner) und spezielle Buchungen (grün)
                 Ist(17, 2027, -42000 * 1.01);
-                Assert.Equal((-500000.0, -7500.0, -7500.0), (ws.Cell(36, 3).GetDouble(), W(18, 2026), W(18, 2035)));
+                Assert.Equal((-500000.0, -7500.0, -6000.0, -6000.0), (ws.Cell(36, 3).GetDouble(), W(18, 2028), W(18, 2029), W(18, 2048)));
                 Ist(36, 2029, -400000, true);
                 Ist(12, 2026, 5000, true);
                 Ist(22, 2030, -12000, true);
@@ -260,8 +260,9 @@ namespace Pensionsplanung.Tests
             Szenario s = Neu();
             Buchung(s, Einzahlung3a, 2026, 2030, 7000, proJahr: true);
             Buchung(s, Einzahlung3a, 2028, 2030, 9000);
+            Buchung(s, Einzahlung3a, 2030, 2030, 500, proJahr: true);   // ein zweiter Betrag pro Jahr zählt dazu
             Buchung(s, PkBezug, 2030, 2031, 0, rest: true);
-            Assert.Equal(new double[] { 7000, 7000 + 3000, 10000, 0 },
+            Assert.Equal(new double[] { 7000, 7000 + 3000, 10500, 0 },
                 new[] { 2026, 2028, 2030, 2031 }.Select(j => Calculator.GetSpezielleBuchungen(j, new Guid(Einzahlung3a), s)));
             Assert.Equal(new double[] { 0, double.MaxValue, double.MaxValue }, new[] { 2029, 2030, 2031 }.Select(j => Calculator.GetSpezielleBuchungen(j, new Guid(PkBezug), s)));
         }

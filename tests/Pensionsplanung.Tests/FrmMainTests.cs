@@ -253,7 +253,7 @@ namespace Pensionsplanung.Tests
         }
 
         [Fact]
-        public void KundeMitSzenarienLoeschenMeldetEsUndLoeschtIhnMitIhnen()
+        public void KundeMitSzenarienLoeschenMeldetEsUndBehaeltIhn()
         {
             Kunde kunde = NeuerKunde();
             Berater berater = (Berater)Knoten.Parent.Tag;
@@ -261,9 +261,9 @@ namespace Pensionsplanung.Tests
             _frm.Waehle(kunde);
 
             Assert.Equal(1, SchliesseMeldungen(_frm.Loeschen));
-            Assert.Empty(berater.Kunden);
+            Assert.Equal(new[] { kunde }, berater.Kunden);
             Assert.Same(berater, Gewaehlt);
-            Assert.Null(Frisch(kunde));
+            Assert.Single(Frisch(kunde).Szenarien);
         }
 
         [Fact]

@@ -13,6 +13,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using Xunit;
+using Forms = System.Windows.Forms;
 
 namespace Pensionsplanung.Tests
 {
@@ -199,6 +200,40 @@ namespace Pensionsplanung.Tests
             try
             {
                 Assert.Equal(ordner + @"\localdb.mdb", new DbPathLoader().getDbFullName());
+            }
+            finally
+            {
+                Config.Default.CurrentDbPath = vorher;
+                Directory.Delete(ordner, true);
+            }
+        }
+
+        [Fact]
+        public void DbPathLoader_JaUndOrdnerdialogAbgebrochen_AendertNichts()
+        {
+            string ordner = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string vorher = Config.Default.CurrentDbPath;
+            Config.Default.CurrentDbPath = ordner;   // ohne localdb.mdb: die Frage "Neue anlegen?" kommt
+            Forms.Form[] offen = Forms.Application.OpenForms.Cast<Forms.Form>().ToArray();
+            List<Forms.Form> beantwortet = new List<Forms.Form>();
+            try
+            {
+                using (Forms.Timer timer = new Forms.Timer { Interval = 200 })
+                {
+                    // Ja auf die Frage, dann den Ordnerdialog abbrechen
+                    timer.Tick += (s, e) =>
+                    {
+                        foreach (Forms.Form f in Forms.Application.OpenForms.Cast<Forms.Form>().Except(offen).Except(beantwortet).ToArray())
+                        {
+                            beantwortet.Add(f);
+                            f.DialogResult = beantwortet.Count == 1 ? Forms.DialogResult.Yes : Forms.DialogResult.Cancel;
+                        }
+                    };
+                    timer.Start();
+                    Assert.Equal("", new DbPathLoader().getDbFullName());
+                }
+                Assert.Equal(2, beantwortet.Count);
+                Assert.Equal(ordner, Config.Default.CurrentDbPath);
             }
             finally
             {

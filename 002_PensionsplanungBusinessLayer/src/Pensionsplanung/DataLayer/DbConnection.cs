@@ -18,10 +18,10 @@ namespace Pensionsplanung.DataLayer
         private string _connectionString;
         private ISqlLocalDbInstance instance;
         /// <summary>
-        /// This constructor only stores the string. It does not set instance, and
-        /// GetOpenSqlConnection reads instance on every call.
+        /// Stores the string and, like the constructor without it, sets up and starts the instance
+        /// that GetOpenSqlConnection reads on every call.
         /// </summary>
-        public DbConnection(string connectionString)
+        public DbConnection(string connectionString) : this()
         {
             _connectionString = connectionString;
         }
@@ -1062,9 +1062,8 @@ WHERE
 
             
             mySqlCommand.Parameters.AddWithValue("@konId", szenario.KundeId);
-            // Unlike the insert, title and description go in without replacing null with an empty
-            // string.
-            mySqlCommand.Parameters.AddWithValue("@titel", szenario.Titel);
+            // As in the insert, a null title or description is stored as an empty string.
+            mySqlCommand.Parameters.AddWithValue("@titel", (szenario.Titel == null ? "" : szenario.Titel));
             mySqlCommand.Parameters.AddWithValue("@einkommen1", szenario.Einkommen1);
             mySqlCommand.Parameters.AddWithValue("@pensionsjahr1", szenario.Pensionsjahr1);
             mySqlCommand.Parameters.AddWithValue("@pensionsmonat1", szenario.Pensionsmonat1);
@@ -1086,7 +1085,7 @@ WHERE
             mySqlCommand.Parameters.AddWithValue("@anspruchahvmonat2", szenario.AnspruchAhvMonat2);
 
             
-            mySqlCommand.Parameters.AddWithValue("@beschreibung", szenario.Beschreibung);
+            mySqlCommand.Parameters.AddWithValue("@beschreibung", (szenario.Beschreibung == null ? "" : szenario.Beschreibung));
             mySqlCommand.Parameters.AddWithValue("@zinssatz", szenario.Zinssatz);
 
             mySqlCommand.Parameters.AddWithValue("@renditeLiquiditaet", szenario.RenditeLiquiditaet);
