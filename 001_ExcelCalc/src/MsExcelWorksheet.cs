@@ -32,11 +32,8 @@ namespace ExcelCalc
         /// <param name="column">Column where the cell is located</param>
         public double ReadValueFromCell(int row, int column)
         {
-            // check if the cell has content
-            if (wks.Cells[row, column].Value == null) return 0;
-
-            // if it has, return the content
-            return wks.Cells[row, column].Value;
+            // Value2 gives a date as its serial number; a cell without a number (empty or text) reads as 0
+            return wks.Cells[row, column].Value2 is double value ? value : 0;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using uno;
+using unoidl.com.sun.star.awt;
 using unoidl.com.sun.star.beans;
 using unoidl.com.sun.star.container;
 using unoidl.com.sun.star.frame;
@@ -103,7 +104,9 @@ namespace ExcelCalc
 
         public void ShowAndMaximiseWorkbook()
         {
-            ((XModel)this.mxDocument).getCurrentController().getFrame().getContainerWindow().setVisible(true);
+            XWindow window = ((XModel)this.mxDocument).getCurrentController().getFrame().getContainerWindow();
+            window.setVisible(true);
+            ((XTopWindow2)window).IsMaximized = true;
         }
 
         private XMultiServiceFactory connect(string[] args)

@@ -120,6 +120,9 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
+        // As Value, but a date reads as its serial number.
+        public object Value2 => Value is DateTime date ? date.ToOADate() : Value;
+
         // A formula with its "=", else the value as text.
         public object Formula => cell.HasFormula ? "=" + cell.FormulaA1.TrimStart('=') : Convert.ToString(Value, CultureInfo.InvariantCulture) ?? "";
 

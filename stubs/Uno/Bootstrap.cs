@@ -38,10 +38,11 @@ namespace uno.util
     }
 
     // The loaded document with its controller, frame, window and sheet collection.
-    class Document : XSpreadsheetDocument, XModel, XController, XFrame, XWindow, XNameAccess, XIndexAccess
+    class Document : XSpreadsheetDocument, XModel, XController, XFrame, XWindow, XTopWindow2, XNameAccess, XIndexAccess
     {
         readonly XLWorkbook workbook;
         public bool Hidden;
+        public bool IsMaximized { get; set; }
 
         public Document(XLWorkbook workbook) { this.workbook = workbook; }
 

@@ -50,6 +50,7 @@ namespace unoidl.com.sun.star.container
 namespace unoidl.com.sun.star.awt
 {
     public interface XWindow { void setVisible(bool visible); }
+    public interface XTopWindow2 { bool IsMaximized { get; set; } }
 }
 
 namespace unoidl.com.sun.star.frame
