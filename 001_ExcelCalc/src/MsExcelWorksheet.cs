@@ -125,7 +125,7 @@ namespace ExcelCalc
             // ColorTranslator.ToOle packs the colour as an OLE colour integer, which is the form
             // Interior.Color takes; assigning a Color object directly would not be understood by
             // Excel.
-            wks.Cells[row, column].interior.Color = ColorTranslator.ToOle(color);
+            wks.Cells[row, column].Interior.Color = ColorTranslator.ToOle(color);
         }
     }
 }

@@ -36,11 +36,7 @@ namespace ExcelCalc
             var sheets = mxDocument.getSheets();
             // XSpreadsheets
 
-            // need an XIndexAccess for this sheet collection
-            XIndexAccess xIndex = (XIndexAccess)sheets;
-
-            // The same sheets object serves both index and name access; names come back in the
-            // document's sheet order.
+            // Names come back in the document's sheet order.
             string[] array = ((XNameAccess)sheets).getElementNames();
 
             List<string> names = new List<string>();

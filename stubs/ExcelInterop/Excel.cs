@@ -126,7 +126,7 @@ namespace Microsoft.Office.Interop.Excel
         // A formula with its "=", else the value as text.
         public object Formula => cell.HasFormula ? "=" + cell.FormulaA1.TrimStart('=') : Convert.ToString(Value, CultureInfo.InvariantCulture) ?? "";
 
-        public Interior interior => new Interior(cell);
+        public Interior Interior => new Interior(cell);
 
         public void Select() => cell.Select();
     }

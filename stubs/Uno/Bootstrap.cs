@@ -38,7 +38,7 @@ namespace uno.util
     }
 
     // The loaded document with its controller, frame, window and sheet collection.
-    class Document : XSpreadsheetDocument, XModel, XController, XFrame, XWindow, XTopWindow2, XNameAccess, XIndexAccess
+    class Document : XSpreadsheetDocument, XModel, XController, XFrame, XWindow, XTopWindow2, XNameAccess
     {
         readonly XLWorkbook workbook;
         public bool Hidden;

@@ -33,8 +33,6 @@ namespace unoidl.com.sun.star.beans
 
 namespace unoidl.com.sun.star.container
 {
-    public interface XIndexAccess { }
-
     public interface XNameAccess
     {
         string[] getElementNames();
