@@ -21,7 +21,7 @@ namespace Pensionsplanung.BusinessLayer
             for (int x = 0; x < RetVal.Width; x++)
             {
                 // Calculate Color of gradient at pixel
-                int PixelColorGradinent = (int)((double)x / (double)(RetVal.Width) * 255d);
+                int PixelColorGradient = (int)((double)x / RetVal.Width * 255d);
                 //scoreValue representation
                 if (Math.Abs(x - Score) <= 1)
                 {
@@ -47,7 +47,7 @@ namespace Pensionsplanung.BusinessLayer
                     for (int y = RetVal.Height / 2; y < RetVal.Height; y++)
                     {
                         //Change only the lower half of the image
-                        RetVal.SetPixel(x, y, Color.FromArgb(PixelColorGradinent, 255 - PixelColorGradinent, 0));
+                        RetVal.SetPixel(x, y, Color.FromArgb(PixelColorGradient, 255 - PixelColorGradient, 0));
                     }
                 }
 
