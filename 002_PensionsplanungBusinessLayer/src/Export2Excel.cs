@@ -169,7 +169,7 @@ namespace Pensionsplanung.BusinessLayer
         {
             //// EINSTELLUNGEN
             // Die Zeile, in der das Jahr eingetragen werden soll (im Format yyyy)
-            int colJahr = Config.Default.ExportZeileJahr;
+            int rowJahr = Config.Default.ExportZeileJahr;
 
             // Die Spalte, in die als Erstes geschrieben wird
             int colErstesJahr = Config.Default.ExportErsteJahrSpalte;
@@ -181,10 +181,10 @@ namespace Pensionsplanung.BusinessLayer
             int rowErwinPK = Config.Default.ExportZeilePKRenteMann;
             
             // Die Zeile, in die das Erwerbseinkommen von Erwine geschrieben werden soll
-            int rowErwinEEK = Config.Default.ExportZeileErwerbseinkommenNettoFrau;
+            int rowErwineEink = Config.Default.ExportZeileErwerbseinkommenNettoFrau;
             
             // Die Zeile, in die die Betriebliche PK Rente von Erwine geschrieben werden soll
-            int rowErwinPKR = Config.Default.ExportZeilePKRenteFrau;
+            int rowErwinePK = Config.Default.ExportZeilePKRenteFrau;
             
             // Die Zeile, in der die Berechnung die Gesamten weiteren Einkommen machen soll
             int rowDiversesWeiteresEinkommen1 = Config.Default.ExportZeileDiversesWeiteresEinkommen1;
@@ -333,10 +333,10 @@ namespace Pensionsplanung.BusinessLayer
 
             //// BERECHNUNGEN
             // Lese das Startjahr
-            startJahrExcel = (int)ReadIntValueFromCell(colJahr, colErstesJahr, wks);
+            startJahrExcel = ReadIntValueFromCell(rowJahr, colErstesJahr, wks);
 
             // Den Titel setzen
-            WriteValueToCell(colJahr, colErstesJahr - 1, wks, szenario.Startjahr);
+            WriteValueToCell(rowJahr, colErstesJahr - 1, wks, szenario.Startjahr);
 
             // Frontabdruck
             WriteShortDateToCell(29, colErstesJahr - 1, wks, new DateTime(szenario.Startjahr, 12, 31));
@@ -349,15 +349,15 @@ namespace Pensionsplanung.BusinessLayer
             {
                 // The married flag is written as 1 or 0 so that template formulas can multiply by
                 // it.
-                WriteValueToCell(rowVerheiratet, colVerheiratet, wks, (int)1);
+                WriteValueToCell(rowVerheiratet, colVerheiratet, wks, 1);
             }
             else
             {
-                WriteValueToCell(rowVerheiratet, colVerheiratet, wks, (int)0);
+                WriteValueToCell(rowVerheiratet, colVerheiratet, wks, 0);
             }
 
             // Teuerung
-            WriteValueToCell(rowProzentTeuerung, colProzentTeuerung, wks, (double)szenario.Teuerung / 100);
+            WriteValueToCell(rowProzentTeuerung, colProzentTeuerung, wks, szenario.Teuerung / 100);
 
             // Rendite
             WriteValueToCell(rowProzentRendite, colProzentRendite, wks, szenario.RenditeLiquiditaet/100);
@@ -385,7 +385,7 @@ namespace Pensionsplanung.BusinessLayer
             for (int spalte = colErstesJahr; spalte <= 100; spalte++)
             {
                 // Lese das Jahr von Excel
-                int jahr = (int)ReadIntValueFromCell(colJahr, spalte, wks);
+                int jahr = ReadIntValueFromCell(rowJahr, spalte, wks);
 
                 // Berechne das Einkommen für Erwins
                 double berechnetesEinkommenMann = Calculator.GetEinkommen(szenario, jahr, true);                
@@ -398,29 +398,29 @@ namespace Pensionsplanung.BusinessLayer
                 }
 
                 // Falls das Zahlungsende erreicht ist, dann -> Schleifenende
-                if (ReadStringFromCell(colJahr, spalte + 1, wks) == string.Empty)
+                if (ReadStringFromCell(rowJahr, spalte + 1, wks) == string.Empty)
                 {
                     spalte = 101;
                 }
             }
 
             // PK-Rente M
-            if ((double)ReadValueFromCell(colJahr, colErstesJahr, wks) > szenario.AnspruchPkJahr1)
+            if (ReadValueFromCell(rowJahr, colErstesJahr, wks) > szenario.AnspruchPkJahr1)
             {
-                WriteValueToCell(rowErwinPK, colErstesJahr, wks, szenario.PkRente1 * (1 + (double)ReadValueFromCell(rowErwinPK, 2, wks)));
+                WriteValueToCell(rowErwinPK, colErstesJahr, wks, szenario.PkRente1 * (1 + ReadValueFromCell(rowErwinPK, 2, wks)));
             }
 
             for (int spalte = colErstesJahr; spalte <= 100; spalte++)
             {
                 // Wenn erreicht ist das Jahr, in dem Erwin eine PKRente bezieht -> entweder / 12 und dann Monat, oder einfach eine Summe
-                if ((double)ReadValueFromCell(colJahr, spalte, wks) == szenario.AnspruchPkJahr1 && !string.IsNullOrEmpty(ReadStringFromCell(colJahr,spalte,wks)))
+                if (ReadValueFromCell(rowJahr, spalte, wks) == szenario.AnspruchPkJahr1 && !string.IsNullOrEmpty(ReadStringFromCell(rowJahr,spalte,wks)))
                 {
                     // In the entitlement year only the months from the start month onward count.
                     // Example: 24000 a year from month 7 gives 24000 / 12 × 6 = 12000. The
                     // following year gets the full amount with the growth factor, and later years
                     // are left to the template.
-                    WriteValueToCell(rowErwinPK, spalte, wks, (double)szenario.PkRente1 / 12 * (12 - szenario.AnspruchPkMonat1 + 1));
-                    WriteValueToCell(rowErwinPK, spalte + 1, wks, szenario.PkRente1 * (1 + ((double)ReadValueFromCell(rowErwinPK, 2, wks))));
+                    WriteValueToCell(rowErwinPK, spalte, wks, szenario.PkRente1 / 12 * (12 - szenario.AnspruchPkMonat1 + 1));
+                    WriteValueToCell(rowErwinPK, spalte + 1, wks, szenario.PkRente1 * (1 + ReadValueFromCell(rowErwinPK, 2, wks)));
                     spalte = 101;
                 }
             }
@@ -437,35 +437,35 @@ namespace Pensionsplanung.BusinessLayer
                 int monatErwine = 0;
 
                 // Die AHV Rente für Erwin im Jahr des Bezugs
-                if ((double)ReadValueFromCell(colJahr, spalte, wks) == szenario.AnspruchAhvJahr1 && !string.IsNullOrEmpty(ReadStringFromCell(colJahr,spalte,wks)))
+                if (ReadValueFromCell(rowJahr, spalte, wks) == szenario.AnspruchAhvJahr1 && !string.IsNullOrEmpty(ReadStringFromCell(rowJahr,spalte,wks)))
                 {
                     // The pension is indexed from the template start year to the entitlement year,
                     // then pro-rated by month. Example: 1% inflation, 5 years, 20000 a year,
                     // starting in month 10 gives 1.01^5 × 20000 / 12 × 3 ≈ 5255.
-                    ahvErwin = Math.Pow(1 + inflation / 100, (double)szenario.AnspruchAhvJahr1 - startJahrExcel) * (double)szenario.AhvRente1 / 12 * (12 - (double)szenario.AnspruchAhvMonat1 + 1);
-                    monatErwin = (12 - (int)szenario.AnspruchAhvMonat1 + 1);
+                    ahvErwin = Math.Pow(1 + inflation / 100, szenario.AnspruchAhvJahr1 - startJahrExcel) * szenario.AhvRente1 / 12 * (12 - szenario.AnspruchAhvMonat1 + 1);
+                    monatErwin = (12 - szenario.AnspruchAhvMonat1 + 1);
                 }
 
                 // Die AHV Rente für Erwin (danach)
-                if ((double)ReadValueFromCell(colJahr, spalte, wks) > szenario.AnspruchAhvJahr1 && !string.IsNullOrEmpty(ReadStringFromCell(colJahr, spalte, wks)))
+                if (ReadValueFromCell(rowJahr, spalte, wks) > szenario.AnspruchAhvJahr1 && !string.IsNullOrEmpty(ReadStringFromCell(rowJahr, spalte, wks)))
                 {
                     // From the year after the entitlement year onward, the full annual pension is
                     // indexed to that column's year.
-                    ahvErwin = Math.Pow(1 + inflation / 100, (double)ReadValueFromCell(colJahr, spalte, wks) - startJahrExcel) * (double)szenario.AhvRente1;
+                    ahvErwin = Math.Pow(1 + inflation / 100, ReadValueFromCell(rowJahr, spalte, wks) - startJahrExcel) * szenario.AhvRente1;
                     monatErwin = 12;
                 }
 
                 // Die AHV Rente für Erwine im Jahr des Bezugs
-                if ((double)ReadValueFromCell(colJahr, spalte, wks) == szenario.AnspruchAhvJahr2 && !string.IsNullOrEmpty(ReadStringFromCell(colJahr,spalte,wks)))
+                if (ReadValueFromCell(rowJahr, spalte, wks) == szenario.AnspruchAhvJahr2 && !string.IsNullOrEmpty(ReadStringFromCell(rowJahr,spalte,wks)))
                 {
-                    ahvErwine = Math.Pow(1 + inflation / 100, (double)szenario.AnspruchAhvJahr2 - startJahrExcel) * (double)szenario.AhvRente2 / 12 * (12 - (double)szenario.AnspruchAhvMonat2 + 1);
-                    monatErwine = (12 - (int)szenario.AnspruchAhvMonat2 + 1);
+                    ahvErwine = Math.Pow(1 + inflation / 100, szenario.AnspruchAhvJahr2 - startJahrExcel) * szenario.AhvRente2 / 12 * (12 - szenario.AnspruchAhvMonat2 + 1);
+                    monatErwine = (12 - szenario.AnspruchAhvMonat2 + 1);
                 }
 
                 // Die AHV Rente für Erwine (danach)
-                if ((double)ReadValueFromCell(colJahr, spalte, wks) > szenario.AnspruchAhvJahr2 && !string.IsNullOrEmpty(ReadStringFromCell(colJahr, spalte, wks)))
+                if (ReadValueFromCell(rowJahr, spalte, wks) > szenario.AnspruchAhvJahr2 && !string.IsNullOrEmpty(ReadStringFromCell(rowJahr, spalte, wks)))
                 {
-                    ahvErwine = Math.Pow(1 + inflation / 100, (double)ReadValueFromCell(colJahr, spalte, wks) - startJahrExcel) * (double)szenario.AhvRente2;
+                    ahvErwine = Math.Pow(1 + inflation / 100, ReadValueFromCell(rowJahr, spalte, wks) - startJahrExcel) * szenario.AhvRente2;
                     monatErwine = 12;
                 }
 
@@ -479,7 +479,7 @@ namespace Pensionsplanung.BusinessLayer
                 {
                     // Falls es ein Paar ist, wird die AHV-Limite relevant auf die Berechnung
                     // AHV-Limite muss von Hand berechnet werden, da in Excel die definierte Funktion nicht funktioniert 
-                    double ahvLimite = RechneAhvLimite(mindestLohn, wks.ReadValueFromCell(colJahr, spalte), inflation);
+                    double ahvLimite = RechneAhvLimite(mindestLohn, wks.ReadValueFromCell(rowJahr, spalte), inflation);
 
                      // Falls die beide Monate im Jahr hat, dann wird eine prozentuale Aufteilung gemach (wobei AHV-Limie eingehalten werden muss)
                     if (monatErwin == 12 && monatErwine == 12)
@@ -555,39 +555,39 @@ namespace Pensionsplanung.BusinessLayer
             // Berechung des Einkommen von Erwine
             for (int spalte = colErstesJahr; spalte <= 100; spalte++)
             {
-                int jahr = (int)ReadIntValueFromCell(colJahr, spalte, wks);
+                int jahr = ReadIntValueFromCell(rowJahr, spalte, wks);
                 double berechnetesEinkommenFrau = Calculator.GetEinkommen(szenario, jahr, false);
 
                 if (lastEinkommenMann != berechnetesEinkommenFrau)
                 {
-                    WriteValueToCell(rowErwinEEK, spalte, wks, berechnetesEinkommenFrau);
+                    WriteValueToCell(rowErwineEink, spalte, wks, berechnetesEinkommenFrau);
                     lastEinkommenMann = berechnetesEinkommenFrau;
                 }
 
                 // Falls das Zahlungsende erreicht ist, dann -> Endschleife
-                if (ReadStringFromCell(colJahr, spalte + 1, wks) == string.Empty)
+                if (ReadStringFromCell(rowJahr, spalte + 1, wks) == string.Empty)
                 {
                     spalte = 101;
                 }
             }
 
             // PK-Rente
-            if ((double)ReadValueFromCell(colJahr, colErstesJahr, wks) > szenario.AnspruchPkJahr2)
+            if (ReadValueFromCell(rowJahr, colErstesJahr, wks) > szenario.AnspruchPkJahr2)
             {
                 // Same start-year handling as for the first person, with the second person's
                 // growth factor in column 2.
-                WriteValueToCell(rowErwinPKR, colErstesJahr, wks, szenario.PkRente2 * (1 + (double)ReadValueFromCell(rowErwinPKR, 2, wks)));
+                WriteValueToCell(rowErwinePK, colErstesJahr, wks, szenario.PkRente2 * (1 + ReadValueFromCell(rowErwinePK, 2, wks)));
             }
 
             for (int spalte = colErstesJahr; spalte <= 100; spalte++)
             {
                 // Wenn erreicht ist das Jahr, in dem Erwin eine PKRente bezieht -> entweder / 12 und dann Monat, oder einfach eine Summe
-                if ((double)ReadValueFromCell(colJahr, spalte, wks) == szenario.AnspruchPkJahr2 && !string.IsNullOrEmpty(ReadStringFromCell(colJahr,spalte,wks)))
+                if (ReadValueFromCell(rowJahr, spalte, wks) == szenario.AnspruchPkJahr2 && !string.IsNullOrEmpty(ReadStringFromCell(rowJahr,spalte,wks)))
                 {
                     // Entry year is pro-rated by month, and the next year gets the full amount
                     // with growth, as for the first person.
-                    WriteValueToCell(rowErwinPKR, spalte, wks, (double)szenario.PkRente2 / 12 * (12 - (double)szenario.AnspruchPkMonat2 + 1));
-                    WriteValueToCell(rowErwinPKR, spalte + 1, wks, szenario.PkRente2 * (1 + ((double)ReadValueFromCell(rowErwinPKR, 2, wks))));
+                    WriteValueToCell(rowErwinePK, spalte, wks, szenario.PkRente2 / 12 * (12 - szenario.AnspruchPkMonat2 + 1));
+                    WriteValueToCell(rowErwinePK, spalte + 1, wks, szenario.PkRente2 * (1 + ReadValueFromCell(rowErwinePK, 2, wks)));
                     spalte = 101;
                 }
             }                                    
@@ -597,9 +597,9 @@ namespace Pensionsplanung.BusinessLayer
             WriteValueToCell(rowPensionskasse, colErstesJahr - 1, wks, szenario.BvgGuthaben);
             for (int spalte = colErstesJahr; spalte <= 100; spalte++)
             {
-                if (!string.IsNullOrEmpty(ReadStringFromCell(colJahr,spalte,wks)))
+                if (!string.IsNullOrEmpty(ReadStringFromCell(rowJahr,spalte,wks)))
                 {
-                    int jahr = ReadIntValueFromCell(colJahr, spalte, wks);
+                    int jahr = ReadIntValueFromCell(rowJahr, spalte, wks);
 
                     // Before the increment year ends, the full annual increment is added without
                     // colouring the cell. In the end year it is pro-rated by month, defaulting to
@@ -611,7 +611,7 @@ namespace Pensionsplanung.BusinessLayer
                     
                     if (szenario.BvgZuwachs1Jahr != null && szenario.BvgZuwachs1Jahr == jahr)
                     {
-                        SetSpezBuchung(wks, rowPensionskasse, spalte,   (double)szenario.BvgZuwachs1 * (int)(szenario.BvgZuwachs1Monat ?? 12) / 12);
+                        SetSpezBuchung(wks, rowPensionskasse, spalte,   szenario.BvgZuwachs1 * (szenario.BvgZuwachs1Monat ?? 12) / 12);
                     }                    
 
                     if (szenario.BvgZuwachs2Jahr != null && szenario.BvgZuwachs2Jahr > jahr)
@@ -621,7 +621,7 @@ namespace Pensionsplanung.BusinessLayer
                     
                     if (szenario.BvgZuwachs2Jahr != null && szenario.BvgZuwachs2Jahr == jahr)
                     {
-                        SetSpezBuchung(wks, rowPensionskasse, spalte,   (double)szenario.BvgZuwachs2 * (int)(szenario.BvgZuwachs2Monat ?? 12) / 12);
+                        SetSpezBuchung(wks, rowPensionskasse, spalte,   szenario.BvgZuwachs2 * (szenario.BvgZuwachs2Monat ?? 12) / 12);
                     }
                 }
             }
@@ -632,7 +632,7 @@ namespace Pensionsplanung.BusinessLayer
             // is then scaled by 1000 as well.
             if (szenario.GetLaufendeKosten() > 500)
             {
-                WriteValueToCell(rowAHVLimite, colErstesJahr, wks, (double)ReadValueFromCell(rowAHVLimite, colErstesJahr, wks) * 1000);
+                WriteValueToCell(rowAHVLimite, colErstesJahr, wks, ReadValueFromCell(rowAHVLimite, colErstesJahr, wks) * 1000);
             }
 
             // Vermögen
@@ -651,7 +651,7 @@ namespace Pensionsplanung.BusinessLayer
 
             for (int spalte = colErstesJahr; spalte <= 100; spalte++)
             {
-                if (!string.IsNullOrEmpty(ReadStringFromCell(colJahr, spalte, wks)))
+                if (!string.IsNullOrEmpty(ReadStringFromCell(rowJahr, spalte, wks)))
                 {
                     // Mortgage interest for each year is a formula on that year's debt cell times the
                     // rate, so it follows the repayments booked below. Example: -300000 at 1.5 gives -4500.
@@ -662,9 +662,9 @@ namespace Pensionsplanung.BusinessLayer
             // Spezielle Buchungen
             for (int spalte = colErstesJahr; spalte <= 100; spalte++)
             {
-                if (!string.IsNullOrEmpty(ReadStringFromCell(colJahr, spalte, wks)))
+                if (!string.IsNullOrEmpty(ReadStringFromCell(rowJahr, spalte, wks)))
                 {
-                    int jahr = ReadIntValueFromCell(colJahr, spalte, wks);
+                    int jahr = ReadIntValueFromCell(rowJahr, spalte, wks);
                                         
                     // Income categories are added with a positive sign and expense categories with
                     // a negative sign. The Guid selects the booking type.
@@ -691,7 +691,7 @@ namespace Pensionsplanung.BusinessLayer
                             // -8000 tax, +100000 liquidity and -100000 to the fund.
                             double entnahme = 0;
                             // Überprüfung, ob Bezug auch tatsächlich ausgeführt werden kann 
-                            entnahme = Math.Min(buchung.Value, (double)ReadValueFromCell(rowPensionskasse, spalte, wks));
+                            entnahme = Math.Min(buchung.Value, ReadValueFromCell(rowPensionskasse, spalte, wks));
                             
                             // Bankkonto: Bezug minus Steuern
                             SetSpezBuchung(wks, rowSteuernAufKapitalbezug, spalte, -(entnahme * buchung.Key / 100));
@@ -714,7 +714,7 @@ namespace Pensionsplanung.BusinessLayer
                             // applied to the 3a account.
                             double entnahme = 0;
                             // Überprüfung, ob Bezug auch tatsächlich ausgeführt werden kann 
-                            entnahme = Math.Min(buchung.Value, (double)ReadValueFromCell(rowKonto3a, spalte, wks));
+                            entnahme = Math.Min(buchung.Value, ReadValueFromCell(rowKonto3a, spalte, wks));
 
                             // Bankkonto: Bezug minus Steuern
                             SetSpezBuchung(wks, rowSteuernAufKapitalbezug, spalte, -(entnahme * buchung.Key / 100));
@@ -734,7 +734,7 @@ namespace Pensionsplanung.BusinessLayer
                         // booking.
                         double entnahme = Calculator.GetSpezielleBuchungen(jahr, new Guid("58584bd6-52ee-4a8f-9291-5f7dfef5c699"), szenario);
 
-                        entnahme = Math.Min(entnahme, (double)ReadValueFromCell(rowKonto3b, spalte, wks));
+                        entnahme = Math.Min(entnahme, ReadValueFromCell(rowKonto3b, spalte, wks));
                         SetSpezBuchung(wks, rowLiquiditaetskonto, spalte, entnahme);
                         SetSpezBuchung(wks, rowKonto3b, spalte, -entnahme);
                     }
@@ -745,7 +745,7 @@ namespace Pensionsplanung.BusinessLayer
                     {
                         // Only non-zero withdrawals are processed. Each is capped at the balance
                         // and moved into the liquidity account.
-                        zugriffAktien = Math.Min(zugriffAktien, (double)ReadValueFromCell(rowObliUndAktien, spalte, wks));
+                        zugriffAktien = Math.Min(zugriffAktien, ReadValueFromCell(rowObliUndAktien, spalte, wks));
                         SetSpezBuchung(wks, rowObliUndAktien, spalte, -zugriffAktien);
                         SetSpezBuchung(wks, rowLiquiditaetskonto, spalte, zugriffAktien);
                     }
@@ -754,7 +754,7 @@ namespace Pensionsplanung.BusinessLayer
                     double zugriffFonds = Calculator.GetSpezielleBuchungen(jahr, new Guid("061FE5CD-900C-42F9-A345-1EF2F45E5162"), szenario);
                     if (zugriffFonds != 0)
                     {
-                        zugriffFonds = Math.Min(zugriffFonds, (double)ReadValueFromCell(rowFonds, spalte, wks));
+                        zugriffFonds = Math.Min(zugriffFonds, ReadValueFromCell(rowFonds, spalte, wks));
                         SetSpezBuchung(wks, rowFonds, spalte, -zugriffFonds);
                         SetSpezBuchung(wks, rowLiquiditaetskonto, spalte, zugriffFonds);
                     }
@@ -791,19 +791,19 @@ namespace Pensionsplanung.BusinessLayer
             // Berechnung der Steuern auf das Einkommen
             for (int spalte = colErstesJahr; spalte <= 100; spalte++)
             {
-                if (!string.IsNullOrEmpty(ReadStringFromCell(colJahr, spalte, wks)))
+                if (!string.IsNullOrEmpty(ReadStringFromCell(rowJahr, spalte, wks)))
                 {
-                    int jahr = (int)ReadIntValueFromCell(colJahr, spalte, wks);
-                    SetSpezBuchung(wks, rowSteuernAufEinkommen, spalte, (double)-ReadValueFromCell(rowTotalEinkommen, spalte, wks) * Calculator.GetSteuersatz(jahr, szenario), false);
+                    int jahr = ReadIntValueFromCell(rowJahr, spalte, wks);
+                    SetSpezBuchung(wks, rowSteuernAufEinkommen, spalte, -ReadValueFromCell(rowTotalEinkommen, spalte, wks) * Calculator.GetSteuersatz(jahr, szenario), false);
                 }
             }
 
             // Berechnung der Steuern auf Vermögen
             for (int spalte = colErstesJahr; spalte <= 100; spalte++)
             {
-                if (!string.IsNullOrEmpty(ReadStringFromCell(colJahr, spalte, wks)))
+                if (!string.IsNullOrEmpty(ReadStringFromCell(rowJahr, spalte, wks)))
                 {
-                    int jahr = (int)ReadIntValueFromCell(colJahr, spalte, wks);
+                    int jahr = ReadIntValueFromCell(rowJahr, spalte, wks);
                     // Taxable assets are total assets minus the pension fund balance. The rate
                     // depends on the customer and on that amount.
                     double steuerbaresVerm = ReadValueFromCell(rowTotalVermögen, spalte, wks) - ReadValueFromCell(rowPensionskasse, spalte, wks);
@@ -829,7 +829,7 @@ namespace Pensionsplanung.BusinessLayer
                 return ahvLimite;
             }
 
-            return ahvLimite * Math.Pow(1 + (double)teuerung / 100, jahr - DateTime.Now.Year);
+            return ahvLimite * Math.Pow(1 + teuerung / 100, jahr - DateTime.Now.Year);
         }
 
         private static void SetSpezBuchung(IWorksheet wks, int zeile, int spalte, double wert)
