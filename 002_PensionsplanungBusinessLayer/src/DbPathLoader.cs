@@ -45,15 +45,15 @@ namespace Pensionsplanung.BusinessLayer {
           return false;
       }
 
-      private string CopyToFolder(string p) {
-          if (p.Equals("")) {
+      private string CopyToFolder(string path) {
+          if (path.Equals("")) {
               return "";
           }
           FileInfo currentDB = new FileInfo(@"localdb.mdb");
-          Config.Default.CurrentDbPath = p;
+          Config.Default.CurrentDbPath = path;
           Config.Default.Save();
-          currentDB.CopyTo(p + @"\localdb.mdb");
-          return p + @"\localdb.mdb";
+          currentDB.CopyTo(path + @"\localdb.mdb");
+          return path + @"\localdb.mdb";
       }
 
       public string SelectPathWithDialog(bool AllowsCreateNewFolder) {

@@ -905,15 +905,15 @@ namespace Pensionsplanung.BusinessLayer
             wks.WriteBackColor(row, column, color);
         }
 
-        private static string GetBuchstabe(int p)
+        private static string GetBuchstabe(int spalte)
         {
             // Turns a 1-based column number into letters. Example: 28 gives "A" from (28 - 1) / 26 = 1,
             // followed by "B" from (28 - 1) % 26 = 1, so "AB"; 26 gives "Z" and 52 "AZ".
-            char a = (char)(((p - 1) % 26) + 65);
+            char a = (char)(((spalte - 1) % 26) + 65);
             string res = a.ToString();
-            if (p > 26)
+            if (spalte > 26)
             {
-                res = GetBuchstabe((p - 1) / 26) + res;
+                res = GetBuchstabe((spalte - 1) / 26) + res;
             }
             
             return res;

@@ -176,11 +176,11 @@ namespace Pensionsplanung.BusinessLayer
             }
         }
 
-        private void TranslateBuchungstypListe(List<Buchungstyp> _buchungstyplist)
+        private void TranslateBuchungstypListe(List<Buchungstyp> buchungstypliste)
         {
             if (Config.Default.CurrentCulture.Equals("fr-CH"))
             {
-                foreach(Buchungstyp b in _buchungstyplist)
+                foreach(Buchungstyp b in buchungstypliste)
                 {
                     b.Beschreibung = TranslateToFrench(b.Beschreibung);
                 }
@@ -489,15 +489,15 @@ namespace Pensionsplanung.BusinessLayer
         {
             Dictionary<int, int> toRes = new Dictionary<int, int>();
             List<ExporteProJahrUndKunde> exportList = _conn.GetExporteProJahrUndKunde();
-            foreach (ExporteProJahrUndKunde expFullList in exportList)
+            foreach (ExporteProJahrUndKunde export in exportList)
             {
-                if (!toRes.ContainsKey(expFullList.Jahr))
+                if (!toRes.ContainsKey(export.Jahr))
                 {
-                    toRes.Add(expFullList.Jahr, 0);
+                    toRes.Add(export.Jahr, 0);
                 }
-                if (ExportIsClearable(expFullList, exportList))
+                if (ExportIsClearable(export, exportList))
                 {
-                    toRes[expFullList.Jahr] ++;
+                    toRes[export.Jahr] ++;
                 }
             }
             return toRes;

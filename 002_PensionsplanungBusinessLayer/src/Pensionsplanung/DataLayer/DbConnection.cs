@@ -1503,9 +1503,9 @@ WHERE vst_kanton = @vermoegenssteuerpraefix;";
         /// Replaces every occurrence of "localdb.mdb" in the stored string. If that text is not
         /// present, the string is left unchanged.
         /// </summary>
-        internal void SetDbPath(string p)
+        internal void SetDbPath(string path)
         {
-            _connectionString = _connectionString.Replace("localdb.mdb", p);
+            _connectionString = _connectionString.Replace("localdb.mdb", path);
         }
 
         /// <summary>
